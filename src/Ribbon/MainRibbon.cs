@@ -20,6 +20,15 @@ public partial class MainRibbon : RibbonBase
 	private RibbonTab DorneLorTab;
 	internal RibbonGroup InfoGroup;
 	internal RibbonLabel VersionNumber;
+	internal RibbonButton Login;
+	internal RibbonButton AddGeneralData;
+	internal RibbonButton AddTag;
+	internal RibbonButton Linkbase;
+	internal RibbonButton Extensions;
+	internal RibbonButton FactProperties;
+	internal RibbonButton ConvertFile;
+	internal RibbonButton EmailAddress;
+	internal RibbonButton LogoutButton;
 
 	private IContainer components = null;
 

@@ -26,6 +26,8 @@ namespace Torrora.Platform.Services
         public static string MicrosoftLoginState;
         public static string MicrosoftLoginCodeChallenge;
         public static string VersionAppend;
+        public static string ForgotPasswordUrl;
+        public static string SignUpUrl;
 
         /// <summary>
         /// Fills every static field from the settings files, so callers must run this before
@@ -51,6 +53,8 @@ namespace Torrora.Platform.Services
             MicrosoftLoginScope = Settings.Default.MicrosoftLoginScope;
             MicrosoftLoginState = Settings.Default.MicrosoftLoginState;
             MicrosoftLoginCodeChallenge = Settings.Default.MicrosoftLoginCodeChallenge;
+            ForgotPasswordUrl = Settings.Default.ForgotPasswordUrl;
+            SignUpUrl = Settings.Default.SignUpUrl;
 
             // An attached debugger is the only switch between environments: a session started from
             // the debugger talks to staging, and every other run, including a debug build run

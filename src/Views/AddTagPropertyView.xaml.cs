@@ -114,6 +114,37 @@ namespace Torrora.Platform.Views
             }            
         }
 
+        private void HeaderRange_GotFocus(object sender, RoutedEventArgs e)
+        {
+            WatchSelection(HeaderRange);
+        }
+
+        private void HeaderRange_LostFocus(object sender, RoutedEventArgs e)
+        {
+            _activeWorksheet.SelectionChange -= Worksheet_SelectionChange;
+            _headerRange = RangeSelection.Pick(_activeWorksheet, HeaderRange.Text, out _originalHeaderRangeInteriorColorsList, out _originalHeaderRangePatternList);
+        }
+
+        private void LabelRange_GotFocus(object sender, RoutedEventArgs e)
+        {
+            WatchSelection(LabelRange);
+        }
+
+        private void LabelRange_LostFocus(object sender, RoutedEventArgs e)
+        {
+            _activeWorksheet.SelectionChange -= Worksheet_SelectionChange;
+            _labelRange = RangeSelection.Pick(_activeWorksheet, LabelRange.Text, out _originalLabelRangeInteriorColorsList, out _originalLabelRangePatternList);
+        }
+
+        /// <summary>
+        /// While the text box has focus, each range selected in the sheet is written into it.
+        /// </summary>
+        private void WatchSelection(System.Windows.Controls.TextBox textBox)
+        {
+            _activeTextBox = textBox;
+            _activeWorksheet.SelectionChange += Worksheet_SelectionChange;
+        }
+
         private void Worksheet_SelectionChange(Range target)
         {
             // The address is written with "$" removed, so the text boxes always hold relative A1

@@ -1,0 +1,7 @@
+namespace Torrora.Platform.Models.DataModels
+{
+    internal class ConversionErrorResponse
+    {
+        public string Text { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torrora.Platform.Models
+{
+    internal class Dimension
+    {
+        public string Name { get; set; }
+        public string Member { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrora.Platform.Models
+{
+    internal class Element
+    {
+        public string Name { get; set; }
+    }
+}
