@@ -95,7 +95,11 @@ namespace Torrora.Platform
 
             SetSignedInControlsVisible(false);
             RemoveRightClickItems();
+            HideTaskPane();
+        }
 
+        internal void HideTaskPane()
+        {
             if (_taskPane != null)
             {
                 _taskPane.Visible = false;
@@ -115,7 +119,7 @@ namespace Torrora.Platform
             {
                 case TaskPaneType.Login:
                     button = ribbon.Login;
-                    view = new LoginView();
+                    view = new LoginView { DataContext = new LoginViewModel() };
                     break;
                 case TaskPaneType.GeneralData:
                     button = ribbon.AddGeneralData;

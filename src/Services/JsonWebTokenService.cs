@@ -29,8 +29,10 @@ namespace Torrora.Platform.Services
 
         private static string DecodeBase64(string base64String)
         {
-            // Pads the length up to a multiple of four with '='; for example a length of 10
-            // becomes 12.
+            // JWT parts are base64url: '-' and '_' stand for '+' and '/', and the '=' padding is
+            // left out. Pads the length up to a multiple of four with '='; for example a length
+            // of 10 becomes 12.
+            base64String = base64String.Replace('-', '+').Replace('_', '/');
             base64String = base64String.PadRight(base64String.Length + (4 - base64String.Length % 4) % 4, '=');
 
             var blob = Convert.FromBase64String(base64String);

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
+using Torrora.Platform.Api;
 using Microsoft.Office.Tools;
 using Newtonsoft.Json;
 using Torrora.Platform.Models;
@@ -49,6 +51,11 @@ namespace Torrora.Platform.Tests
             RefreshToken = new RefreshToken { Token = "refresh", ExpireAt = DateTime.Now.AddDays(1) },
             EmailAddress = "anna@example.com"
         };
+
+        private static readonly Lazy<Task> ApiStarted = new Lazy<Task>(ApiStandIn.StartAsync);
+
+        /// <summary>The API stand-in, started once for the test run.</summary>
+        public static void StartApi() => ApiStarted.Value.GetAwaiter().GetResult();
 
         /// <summary>Waits up to ten seconds for what the add-in does after an awaited call.</summary>
         public static void WaitUntil(Func<bool> condition)
