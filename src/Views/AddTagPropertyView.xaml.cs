@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
@@ -61,17 +62,17 @@ namespace Torrora.Platform.Views
             sb.Append("=\"/");
             sb.Append(_tagToAddName);
             sb.Append("(headers=\"&@CELL(\"address\",");
-            // Each range text must contain a colon; a single-cell reference like "B2" has no
-            // element [1] and throws IndexOutOfRangeException before the try block is reached.
+            // A range text "B1:D1" gives its first and last cell; a single cell "B2" is both, so it
+            // gives the same formula as "B2:B2".
             sb.Append(HeaderRange.Text.Split(':')[0]);
             sb.Append(")&\":\"&@CELL(\"address\",");
-            sb.Append(HeaderRange.Text.Split(':')[1]);
+            sb.Append(HeaderRange.Text.Split(':').Last());
             // SUBSTITUTE strips the "$" signs from the label address only, so the header part
             // keeps absolute references while labels appear as plain A1 text.
             sb.Append(")&\",labels=\"&SUBSTITUTE(@CELL(\"address\",");
             sb.Append(LabelRange.Text.Split(':')[0]);
             sb.Append(")&\":\"&@CELL(\"address\",");
-            sb.Append(LabelRange.Text.Split(':')[1]);
+            sb.Append(LabelRange.Text.Split(':').Last());
             sb.Append("),\"$\",\"\")&\")\"");
 
             try

@@ -7,8 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Torrora.Platform.Models;
 using Microsoft.Office.Interop.Excel;
-using Newtonsoft.Json;
-using Comment = Torrora.Platform.Models.Comment;
+using Torrora.Platform.Utils;
 
 namespace Torrora.Platform.Views
 {
@@ -101,14 +100,7 @@ namespace Torrora.Platform.Views
                     return;
                 }
 
-                // Captured before any change so the write step knows whether an old comment has to
-                // be removed first.
-                var existingComment = currentCell.Comment;
-                var existingCommentContent = currentCell?.Comment?.Text() ?? string.Empty;
-                // An existing comment is expected to hold the JSON of an earlier mapping.
-                var comment = string.IsNullOrEmpty(existingCommentContent)
-                    ? new Comment()
-                    : JsonConvert.DeserializeObject<Comment>(existingCommentContent);
+                var comment = CellComment.Read(currentCell);
 
                 // A domain member is stored as a dimension member; anything else is stored as an
                 // element.
@@ -196,21 +188,7 @@ namespace Torrora.Platform.Views
 
                 }
 
-                // Null members are left out, so an unset dimension name or empty section does not
-                // appear in the JSON.
-                var serializeObject = JsonConvert.SerializeObject(comment, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-
-                if (existingComment == null)
-                {
-                    currentCell.AddComment(serializeObject);
-                }
-                else
-                {
-                    // Excel will not add a comment to a cell that already has one, so the old
-                    // comment is deleted first.
-                    currentCell.Comment.Delete();
-                    currentCell.AddComment(serializeObject);
-                }
+                CellComment.Write(currentCell, comment);
             }
             catch (System.Runtime.InteropServices.COMException)
             {
