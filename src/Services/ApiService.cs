@@ -383,8 +383,8 @@ namespace Torrora.Platform.Services
                         errorSheet.Name = "XBRL Errors";
                         errorSheet.Range["A1"].Value2 = "timestamp";
                         errorSheet.Range["B1"].Value2 = "Validation message";
-                        // On a new sheet, this insert sits between the header row and the first
-                        // message, so the first message lands in row 3 and row 2 is left blank.
+                        // On a new sheet the rows below the header are still empty, so this
+                        // insert moves nothing and the messages start in row 2.
                         errorSheet.Range["A2", "B2"].Insert(Excel.XlInsertShiftDirection.xlShiftDown);
 
                         errorSheet.Range["A1"].WrapText = false;

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Torrora.Platform.Models;
+using Torrora.Platform.Services;
 using Microsoft.Office.Interop.Excel;
 using Torrora.Platform.Utils;
 
@@ -19,13 +20,21 @@ namespace Torrora.Platform.Views
         public LinkbaseView()
         {
             this.InitializeComponent();
+
+            this.Loaded += async (sender, e) =>
+            {
+                if (this.DataContext is ViewModels.LinkbaseViewModel viewModel)
+                {
+                    viewModel.LinkbaseTree = await ApiService.GetPresentationLinkbaseTree();
+                }
+            };
         }
 
         private void LinkbaseTree_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            // NewValue is null when the selection is cleared, so every field below falls back to
-            // an empty string.
-            var linkbaseTreeItem = (LinkbaseTreeItem)e.NewValue;
+            // NewValue is null when the selection is cleared and a role type when one is
+            // selected, so every field below falls back to an empty string.
+            var linkbaseTreeItem = e.NewValue as LinkbaseTreeItem;
 
             if (this.DataContext is not ViewModels.LinkbaseViewModel viewModel) return;
             viewModel.Name = linkbaseTreeItem?.ElementDetail?.Name ?? string.Empty;

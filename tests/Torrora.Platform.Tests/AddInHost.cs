@@ -57,6 +57,15 @@ namespace Torrora.Platform.Tests
         /// <summary>The API stand-in, started once for the test run.</summary>
         public static void StartApi() => ApiStarted.Value.GetAwaiter().GetResult();
 
+        /// <summary>The add-in started with the API stand-in and signed in as the stand-in's user.</summary>
+        public static ThisAddIn StartSignedIn(string email, string password)
+        {
+            StartApi();
+            var addIn = Start();
+            Assert.True(Services.ApiService.AuthenticateSetAndValidateUser(new Models.DataModels.LoginRequest { Email = email, Password = password, AppId = "PartnerApp" }).GetAwaiter().GetResult());
+            return addIn;
+        }
+
         /// <summary>Waits up to ten seconds for what the add-in does after an awaited call.</summary>
         public static void WaitUntil(Func<bool> condition)
         {

@@ -1,6 +1,7 @@
 using Torrora.Platform.Models;
 
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Torrora.Platform.Models.DataModels
 {
@@ -8,5 +9,9 @@ namespace Torrora.Platform.Models.DataModels
     {
         public List<DefinitionLabel> DefinitionLabels { get; set; } = new List<DefinitionLabel>();
         public List<LinkbaseTreeItem> Items { get; set; } = new List<LinkbaseTreeItem>();
+
+        /// <summary>The English definition label, which the Map Elements tree shows.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string EnglishLabel => DefinitionLabels.FirstOrDefault(x => x.Language == "en")?.Label;
     }
 }
