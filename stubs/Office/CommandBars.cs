@@ -13,20 +13,17 @@ namespace Microsoft.Office.Core
     {
         private readonly Dictionary<string, CommandBar> _bars = new Dictionary<string, CommandBar>();
 
-        public CommandBar this[object Index] => _bars.TryGetValue((string)Index, out var bar) ? bar : _bars[(string)Index] = new CommandBar { Name = (string)Index };
+        public CommandBar this[object Index] => _bars.TryGetValue((string)Index, out var bar) ? bar : _bars[(string)Index] = new CommandBar();
     }
 
     public class CommandBar
     {
-        public string Name { get; internal set; }
         public CommandBarControls Controls { get; } = new CommandBarControls();
     }
 
     public class CommandBarControls : IEnumerable
     {
         private readonly List<CommandBarControl> _controls = new List<CommandBarControl>();
-
-        public int Count => _controls.Count;
 
         public CommandBarControl Add(object Type = null, object Id = null, object Parameter = null, object Before = null, object Temporary = null)
         {
@@ -46,8 +43,6 @@ namespace Microsoft.Office.Core
         internal CommandBarControls Parent;
 
         public string Caption { get; set; }
-        public string Tag { get; set; }
-        public bool Visible { get; set; } = true;
 
         public void Delete(object Temporary = null) => Parent.Remove(this);
     }
@@ -60,12 +55,5 @@ namespace Microsoft.Office.Core
     public class CommandBarButton : CommandBarControl
     {
         public event _CommandBarButtonEvents_ClickEventHandler Click;
-
-        /// <summary>What a click on the button does.</summary>
-        public void Execute()
-        {
-            var cancelDefault = false;
-            Click?.Invoke(this, ref cancelDefault);
-        }
     }
 }

@@ -14,7 +14,7 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
-    public enum XlCellType { xlCellTypeFormulas = -4123, xlCellTypeConstants = 2 }
+    public enum XlCellType { xlCellTypeFormulas = -4123 }
     public enum XlInsertShiftDirection { xlShiftDown = -4121, xlShiftToRight = -4161 }
 
     public delegate void DocEvents_SelectionChangeEventHandler(Range Target);
@@ -465,7 +465,7 @@ namespace Microsoft.Office.Interop.Excel
             var cells = CellAddresses().Where(a =>
             {
                 var cell = Worksheet.CellAt(a.Row, a.Column, false);
-                return Type == XlCellType.xlCellTypeFormulas ? cell?.Formula != null : cell?.Value != null && cell.Formula == null;
+                return cell?.Formula != null;
             }).ToList();
             if (cells.Count == 0) throw new COMException("No cells were found.");
             return new Range(Worksheet, cells.Select(c => (c.Row, c.Column, c.Row, c.Column)));

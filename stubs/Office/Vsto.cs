@@ -68,8 +68,6 @@ namespace Microsoft.Office.Tools
     {
         private readonly List<CustomTaskPane> _panes = new List<CustomTaskPane>();
 
-        public int Count => _panes.Count;
-
         public CustomTaskPane Add(System.Windows.Forms.UserControl control, string title)
         {
             var pane = new CustomTaskPane { Control = control, Title = title };
