@@ -572,10 +572,17 @@ namespace Torrora.Platform.Services
                     }
 
                     // With alerts off, Delete runs without asking the user to confirm. Alerts are
-                    // turned back on right away so later Excel prompts still appear.
+                    // turned back on right away, even when Delete throws, so later Excel prompts
+                    // still appear.
                     activeWorkbook.Application.DisplayAlerts = false;
-                    activeSheet.Delete();
-                    activeWorkbook.Application.DisplayAlerts = true;
+                    try
+                    {
+                        activeSheet.Delete();
+                    }
+                    finally
+                    {
+                        activeWorkbook.Application.DisplayAlerts = true;
+                    }
 
                     // Copy places the template sheet before the active sheet. Activate above made
                     // the old sheet active, so the copy is placed where the old sheet was.

@@ -211,10 +211,12 @@ namespace Microsoft.Office.Interop.Excel
             Application.ActiveWorkbook = Workbook;
         }
 
-        /// <summary>Removes the sheet; when it was active, the sheet now at its place becomes active.</summary>
+        /// <summary>Removes the sheet; when it was active, the sheet now at its place becomes active.
+        /// As in Excel, the last sheet of a workbook cannot be deleted.</summary>
         public void Delete()
         {
             var sheets = Workbook.Sheets;
+            if (sheets.Count == 1) throw new COMException("A workbook must contain at least one visible worksheet.");
             int index = sheets.IndexOf(this);
             sheets.Remove(this);
             if (Workbook.ActiveSheet == this) Workbook.ActiveSheet = sheets[Math.Min(index, sheets.Count - 1)];

@@ -48,6 +48,18 @@ namespace Torrora.Platform.Tests
         }
 
         [Fact]
+        public async Task AlertsComeBackWhenTheOldSheetCannotBeDeleted()
+        {
+            var addIn = AddInHost.StartSignedIn("anna@example.com", "Tagging-2026");
+            var workbook = addIn.Application.ActiveWorkbook;
+            Assert.False(await ApiService.AddTaggingTemplateAndReturnError(new List<string> { "ESEF" }));
+            workbook.Worksheets[2].Delete();
+
+            Assert.True(await ApiService.AddTaggingTemplateAndReturnError(new List<string> { "ESEF" }));
+            Assert.True(addIn.Application.DisplayAlerts);
+        }
+
+        [Fact]
         public async Task TemplateThatCannotBeOpenedIsAnError()
         {
             AddInHost.StartSignedIn("anna@example.com", "Tagging-2026");
