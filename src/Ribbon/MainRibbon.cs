@@ -264,19 +264,30 @@ public partial class MainRibbon : RibbonBase
 					Filter = "ZIP files (*.zip)|*.zip",
 					FileName = Path.GetFileNameWithoutExtension(Globals.ThisAddIn.Application.ActiveWorkbook.Name),
 				};
-				saveFileDialog.ShowDialog();
-				filePath = saveFileDialog.FileName;
+				if (saveFileDialog.ShowDialog() == DialogResult.OK)
+				{
+					filePath = saveFileDialog.FileName;
+				}
 			});
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 			// Join waits for the dialog to close, so filePath is set before it is read.
 			thread.Join();
 
-			// A cancelled dialog leaves FileName empty, so nothing is written.
+			// A cancelled dialog leaves filePath empty, so nothing is written.
 			if (string.IsNullOrWhiteSpace(filePath) || conversionResponse.ZipFileToDownload == null) return;
 
-			// Overwrites any file already at that path.
-			File.WriteAllBytes(filePath, conversionResponse.ZipFileToDownload);
+			// Overwrites any file already at that path. A failed write is told to the user, since
+			// nothing observes this task.
+			try
+			{
+				File.WriteAllBytes(filePath, conversionResponse.ZipFileToDownload);
+			}
+			catch (System.Exception exception)
+			{
+				DataStoreService.LogErrorToFile(exception.Message);
+				System.Windows.MessageBox.Show("The converted file could not be saved.", "Convert File");
+			}
 		});
 	}
 	
