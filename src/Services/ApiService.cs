@@ -172,9 +172,7 @@ namespace Torrora.Platform.Services
 
             try
             {
-                List<Tag> tags = new List<Tag>() { new Tag() { Name = "Accounting policies" }, new Tag() { Name = "Allocation of comprehensive income" }, new Tag() { Name = "Allocation of profit" }, new Tag() { Name = "Areas" }, new Tag() { Name = "Assets" }, new Tag() { Name = "Audit report" }, new Tag() { Name = "Cash and cash equivalents" }, new Tag() { Name = "Cash flow statement" }, new Tag() { Name = "Cash flow statement footnotes" }, new Tag() { Name = "Comprehensive income before tax" }, new Tag() { Name = "Comprehensive income before tax merged" }, new Tag() { Name = "Comprehensive income by function" }, new Tag() { Name = "Comprehensive income by nature" }, new Tag() { Name = "Comprehensive income net of tax" }, new Tag() { Name = "Current assets" }, new Tag() { Name = "Current liabilities" }, new Tag() { Name = "Equity" }, new Tag() { Name = "Equity and liabilities" }, new Tag() { Name = "Excludes" }, new Tag() { Name = "Extracted Html Values" }, new Tag() { Name = "Financing activities" }, new Tag() { Name = "General data" }, new Tag() { Name = "Income statement by function" }, new Tag() { Name = "Income statement by nature" }, new Tag() { Name = "Investing activities" }, new Tag() { Name = "Liabilities" }, new Tag() { Name = "Managements review" }, new Tag() { Name = "Non-current assets" }, new Tag() { Name = "Non-current liabilities" }, new Tag() { Name = "Notes" }, new Tag() { Name = "Operating activities" }, new Tag() { Name = "Operating activities 2" }, new Tag() { Name = "Other statements" }, new Tag() { Name = "Proposed distribution of results" }, new Tag() { Name = "Provisions" }, new Tag() { Name = "Retrospective information on issued capital" }, new Tag() { Name = "Statement of changes in equity" }, new Tag() { Name = "Statement of changes in equity 2" }, new Tag() { Name = "Statement of changes in equity footnotes" }, new Tag() { Name = "Statement of changes in equity period 1" }, new Tag() { Name = "Statement of changes in equity period 1 group" }, new Tag() { Name = "Statement of changes in equity period 1 parent" }, new Tag() { Name = "Statement of changes in equity period 2" }, new Tag() { Name = "Statement of changes in equity period 2 group" }, new Tag() { Name = "Statement of changes in equity period 2 parent" }, new Tag() { Name = "Statement of changes in equity period 2, previously stated" }, new Tag() { Name = "Statement of changes in equity period 3" }, new Tag() { Name = "Statement of changes in equity period 4" }, new Tag() { Name = "Statement of changes in equity previous" } };
-                
-                return tags;
+                return new List<Tag>() { new Tag() { Name = "Accounting policies" }, new Tag() { Name = "Allocation of comprehensive income" }, new Tag() { Name = "Allocation of profit" }, new Tag() { Name = "Areas" }, new Tag() { Name = "Assets" }, new Tag() { Name = "Audit report" }, new Tag() { Name = "Cash and cash equivalents" }, new Tag() { Name = "Cash flow statement" }, new Tag() { Name = "Cash flow statement footnotes" }, new Tag() { Name = "Comprehensive income before tax" }, new Tag() { Name = "Comprehensive income before tax merged" }, new Tag() { Name = "Comprehensive income by function" }, new Tag() { Name = "Comprehensive income by nature" }, new Tag() { Name = "Comprehensive income net of tax" }, new Tag() { Name = "Current assets" }, new Tag() { Name = "Current liabilities" }, new Tag() { Name = "Equity" }, new Tag() { Name = "Equity and liabilities" }, new Tag() { Name = "Excludes" }, new Tag() { Name = "Extracted Html Values" }, new Tag() { Name = "Financing activities" }, new Tag() { Name = "General data" }, new Tag() { Name = "Income statement by function" }, new Tag() { Name = "Income statement by nature" }, new Tag() { Name = "Investing activities" }, new Tag() { Name = "Liabilities" }, new Tag() { Name = "Managements review" }, new Tag() { Name = "Non-current assets" }, new Tag() { Name = "Non-current liabilities" }, new Tag() { Name = "Notes" }, new Tag() { Name = "Operating activities" }, new Tag() { Name = "Operating activities 2" }, new Tag() { Name = "Other statements" }, new Tag() { Name = "Proposed distribution of results" }, new Tag() { Name = "Provisions" }, new Tag() { Name = "Retrospective information on issued capital" }, new Tag() { Name = "Statement of changes in equity" }, new Tag() { Name = "Statement of changes in equity 2" }, new Tag() { Name = "Statement of changes in equity footnotes" }, new Tag() { Name = "Statement of changes in equity period 1" }, new Tag() { Name = "Statement of changes in equity period 1 group" }, new Tag() { Name = "Statement of changes in equity period 1 parent" }, new Tag() { Name = "Statement of changes in equity period 2" }, new Tag() { Name = "Statement of changes in equity period 2 group" }, new Tag() { Name = "Statement of changes in equity period 2 parent" }, new Tag() { Name = "Statement of changes in equity period 2, previously stated" }, new Tag() { Name = "Statement of changes in equity period 3" }, new Tag() { Name = "Statement of changes in equity period 4" }, new Tag() { Name = "Statement of changes in equity previous" } };
             }
             catch
             {
@@ -215,7 +213,7 @@ namespace Torrora.Platform.Services
                     return savedLinkbaseTree;
                 }
 
-                Dictionary<string, string> queryParameters = new Dictionary<string, string> { { "entryPointHref", "https://www.esma.europa.eu/taxonomy/2022-03-24/esef_all.xsd" }, { "languages", "en" } };
+                Dictionary<string, string> queryParameters = new Dictionary<string, string> { { "entryPointHref", "https://www.esma.europa.eu/taxonomy/2022-03-24/esef_all.xsd" }, { "languages", Language } };
 
                 FormUrlEncodedContent encodedContent = new FormUrlEncodedContent(queryParameters);
                 string queryString = await encodedContent.ReadAsStringAsync();
@@ -282,11 +280,11 @@ namespace Torrora.Platform.Services
 
                     // One fresh id ties the upload to its matching error query.
                     var conversionId = System.Guid.NewGuid();
-                    var ConversionsRequestPart = string.Format(ApplicationSettingsService.ApiConversionsPart, conversionId);
-                    var ConversionsErrorRequestPart = string.Format(ApplicationSettingsService.ApiConversionsErrorPart, conversionId);
+                    var conversionsRequestPart = string.Format(ApplicationSettingsService.ApiConversionsPart, conversionId);
+                    var conversionsErrorRequestPart = string.Format(ApplicationSettingsService.ApiConversionsErrorPart, conversionId);
 
-                    byte[] ZipFileAndContentType;
-                    string ErrorResponse;
+                    byte[] zipFile;
+                    string errorResponse;
 
                     HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Globals.ThisAddIn.User.Token);
 
@@ -302,7 +300,7 @@ namespace Torrora.Platform.Services
                             { streamContent, "files", $"{conversionId}.xlsx" }
                         };
 
-                        using (HttpResponseMessage httpResponseMessage = await HttpClient.PostAsync(ConversionsRequestPart, multipartFormData))
+                        using (HttpResponseMessage httpResponseMessage = await HttpClient.PostAsync(conversionsRequestPart, multipartFormData))
                         {
                             if (httpResponseMessage.StatusCode != HttpStatusCode.OK)
                             {
@@ -312,11 +310,11 @@ namespace Torrora.Platform.Services
                                 };
                             }
 
-                            ZipFileAndContentType = await httpResponseMessage.Content.ReadAsByteArrayAsync();
+                            zipFile = await httpResponseMessage.Content.ReadAsByteArrayAsync();
                         }
                     }
 
-                    using (HttpResponseMessage httpResponseMessage = await HttpClient.GetAsync(ConversionsErrorRequestPart))
+                    using (HttpResponseMessage httpResponseMessage = await HttpClient.GetAsync(conversionsErrorRequestPart))
                     {
                         if (httpResponseMessage.StatusCode != HttpStatusCode.OK)
                         {
@@ -326,29 +324,28 @@ namespace Torrora.Platform.Services
                             };
                         }
 
-                        string bodyJson = await httpResponseMessage.Content.ReadAsStringAsync();
-                        ErrorResponse = bodyJson;
+                        errorResponse = await httpResponseMessage.Content.ReadAsStringAsync();
                     }
 
                     // An empty error body, or an empty JSON array below, both count as success. In
                     // both cases the converted zip is still returned.
-                    if (string.IsNullOrWhiteSpace(ErrorResponse))
+                    if (string.IsNullOrWhiteSpace(errorResponse))
                     {
                         return new ConversionSuccessResponse()
                         {
                             MessageBoxText = "Conversion successful without errors.",
-                            ZipFileToDownload = ZipFileAndContentType
+                            ZipFileToDownload = zipFile
                         };
                     }
 
-                    ConversionErrorResponse[] conversionErrorResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<ConversionErrorResponse[]>(ErrorResponse);
+                    ConversionErrorResponse[] conversionErrorResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<ConversionErrorResponse[]>(errorResponse);
 
                     if (conversionErrorResponse.Length == 0)
                     {
                         return new ConversionSuccessResponse()
                         {
                             MessageBoxText = "Conversion successful without errors.",
-                            ZipFileToDownload = ZipFileAndContentType
+                            ZipFileToDownload = zipFile
                         };
                     }
 
@@ -410,7 +407,7 @@ namespace Torrora.Platform.Services
                     return new ConversionSuccessResponse()
                     {
                         MessageBoxText = "Validation errors found during conversion. See sheet \"XBRL Errors\"",
-                        ZipFileToDownload = ZipFileAndContentType
+                        ZipFileToDownload = zipFile
                     };
                 }
                 catch (System.Exception exception)
@@ -495,8 +492,7 @@ namespace Torrora.Platform.Services
                         // When the workbook has no sheet for this taxonomy, the template sheet is
                         // copied in front of the first sheet. There are no values to keep, so
                         // nothing more is done.
-                        var newSheet = activeWorkbook.Worksheets[1];
-                        taggingTemplateSheet.Copy(newSheet);
+                        taggingTemplateSheet.Copy(activeWorkbook.Worksheets[1]);
                         continue;
                     }
 
