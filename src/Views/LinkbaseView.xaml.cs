@@ -64,11 +64,11 @@ namespace Torrora.Platform.Views
                 // the outer catch reports as no tagged ranges.
                 var formulaCells = worksheet.Cells.SpecialCells(XlCellType.xlCellTypeFormulas, Type.Missing);
                 var currentCell = (Range)Globals.ThisAddIn.Application.Selection;
-                var isInsideSensor = false;
+                var isInsideTaggedRange = false;
                 foreach (Range areaCell in formulaCells)
                 {
                     // One matching tagged range is enough, so the scan stops at the first hit.
-                    if (isInsideSensor) break;
+                    if (isInsideTaggedRange) break;
                     try
                     {
                         // A non-text cell value fails this string conversion and the inner catch
@@ -94,7 +94,7 @@ namespace Torrora.Platform.Views
 
                         if (headerIntersection != null || labelIntersection != null)
                         {
-                            isInsideSensor = true;
+                            isInsideTaggedRange = true;
                         }
                     }
                     catch
@@ -103,7 +103,7 @@ namespace Torrora.Platform.Views
                     }
                 }
 
-                if (!isInsideSensor)
+                if (!isInsideTaggedRange)
                 {
                     MessageBox.Show("The selected cell is not part of a tagged range. Please select a cell inside the tagged range.", "Cell outside tagged range", MessageBoxButton.OK);
                     return;
@@ -122,12 +122,12 @@ namespace Torrora.Platform.Views
                     var currentParent = this.GetVisualParent<TreeViewItem>(treeViewItem);
                     do
                     {
-                        if ((currentParent?.DataContext as LinkbaseTreeItem) is not LinkbaseTreeItem parentLinkbaseTree) break;
-                        if (parentLinkbaseTree.ElementDetail != null)
+                        if (currentParent?.DataContext is not LinkbaseTreeItem parentLinkbaseTreeItem) break;
+                        if (parentLinkbaseTreeItem.ElementDetail != null)
                         {
-                            if (parentLinkbaseTree.ElementDetail.DataType == "xbrli:stringItemType" && parentLinkbaseTree.ElementDetail.SubstitutionGroup == "xbrldt:dimensionItem")
+                            if (parentLinkbaseTreeItem.ElementDetail.DataType == "xbrli:stringItemType" && parentLinkbaseTreeItem.ElementDetail.SubstitutionGroup == "xbrldt:dimensionItem")
                             {
-                                dimension.Name = parentLinkbaseTree.ElementDetail.Name;
+                                dimension.Name = parentLinkbaseTreeItem.ElementDetail.Name;
                                 isDefinitionParentAdded = true;
                             }
                         }

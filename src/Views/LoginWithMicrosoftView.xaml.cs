@@ -27,14 +27,14 @@ namespace Torrora.Platform.Views
                 MicrosoftLoginCodeChallenge = MicrosoftLoginExtensions.GetCodeChallenge(43)
             };
 
-            var authUrl1 = string.Format(ApplicationSettingsService.MicrosoftLoginUrl, ApplicationSettingsService.Tenant);
-            var authUrl2 = string.Format(ApplicationSettingsService.MicrosoftLoginClientId, ApplicationSettingsService.ClientId);
+            var microsoftLoginUrl = string.Format(ApplicationSettingsService.MicrosoftLoginUrl, ApplicationSettingsService.Tenant);
+            var microsoftLoginClientId = string.Format(ApplicationSettingsService.MicrosoftLoginClientId, ApplicationSettingsService.ClientId);
 
             // Each settings fragment is followed by its value, so the order of the appends gives
             // the order of the query.
             StringBuilder sb = new StringBuilder();
-            sb.Append(authUrl1);
-            sb.Append(authUrl2);
+            sb.Append(microsoftLoginUrl);
+            sb.Append(microsoftLoginClientId);
             sb.Append(ApplicationSettingsService.MicrosoftLoginResponseType);
             sb.Append(ApplicationSettingsService.MicrosoftLoginRedirectUri);
             sb.Append(ApplicationSettingsService.RedirectUri);
