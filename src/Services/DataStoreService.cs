@@ -64,8 +64,7 @@ namespace Torrora.Platform.Services
             }
 
             var content = File.ReadAllText(filePath);
-            var user = JsonConvert.DeserializeObject<User>(content);
-            Globals.ThisAddIn.User = user;
+            Globals.ThisAddIn.User = JsonConvert.DeserializeObject<User>(content);
         }
 
         /// <summary>
@@ -113,8 +112,7 @@ namespace Torrora.Platform.Services
             }
 
             var content = File.ReadAllText(filePath);
-            var linkbaseTree = JsonConvert.DeserializeObject<LinkbaseTree>(content);
-            return linkbaseTree;
+            return JsonConvert.DeserializeObject<LinkbaseTree>(content);
         }
         #endregion
 
@@ -216,9 +214,7 @@ namespace Torrora.Platform.Services
             }
 
             var content = File.ReadAllText(filePath);
-            var extensions = JsonConvert.DeserializeObject<List<Extension>>(content);
-
-            return extensions;
+            return JsonConvert.DeserializeObject<List<Extension>>(content);
         }
         #endregion
 

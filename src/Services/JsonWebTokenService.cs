@@ -14,8 +14,7 @@ namespace Torrora.Platform.Services
         public static string Decode(string token)
         {
             var tokenParts = token.Split('.');
-            var tokenPart = DecodeBase64(tokenParts[1]);
-            return tokenPart;
+            return DecodeBase64(tokenParts[1]);
         }
 
         public static string GetKeyValueFromPayload(string payload, string keyName)

@@ -27,7 +27,7 @@ namespace Torrora.Platform.Utils
         {
             // Null members are left out, so an unset dimension name or empty section does not
             // appear in the JSON.
-            var serializeObject = JsonConvert.SerializeObject(comment, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            var commentJson = JsonConvert.SerializeObject(comment, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
             if (cell.Comment != null)
             {
@@ -36,7 +36,7 @@ namespace Torrora.Platform.Utils
                 cell.Comment.Delete();
             }
 
-            cell.AddComment(serializeObject);
+            cell.AddComment(commentJson);
         }
     }
 }
